@@ -42,6 +42,7 @@ namespace AldaTix
         private Dictionary<string, object> _originalValues;
         private Dictionary<string, List<object>> _objectsAddedToCollectionProperties;
         private Dictionary<string, List<object>> _objectsRemovedFromCollectionProperties;
+        private bool _ownerDeserializing;
 
         public event EventHandler<ObjectStateChangingEventArgs> ObjectStateChanging;
 
@@ -55,6 +56,11 @@ namespace AldaTix
             get { return _objectState; }
             set
             {
+                // The owner's members read after this tracker must not move the state it came with.
+                if (_ownerDeserializing)
+                {
+                    return;
+                }
                 if (ObjectStateChanging != null)
                 {
                     ObjectStateChanging(this, new ObjectStateChangingEventArgs { NewState = value });
@@ -69,7 +75,21 @@ namespace AldaTix
         public bool ChangeTrackingEnabled
         {
             get { return _changeTrackingEnabled; }
-            set { _changeTrackingEnabled = value; }
+            set
+            {
+                _changeTrackingEnabled = value;
+                _ownerDeserializing = false;
+            }
+        }
+
+        /// <summary>
+        /// From here until the owner turns tracking on in its own OnDeserialized, its remaining
+        /// members are being read, and their setters would otherwise mark it Modified.
+        /// </summary>
+        [OnDeserialized]
+        public void OnDeserializedMethod(StreamingContext context)
+        {
+            _ownerDeserializing = true;
         }
 
         [DataMember]

@@ -68,13 +68,20 @@ namespace AldaTix.Tests
             call.CallSteps.Add(first);
             call.CallSteps.Add(second);
             call.MessagesQueues.Add(new MessagesQueue { CallStep = first });
+            call.Department = new Department { ID = 5 };
+            call.ChangeTracker.State = ObjectState.Unchanged;
+            call.Department.ChangeTracker.State = ObjectState.Unchanged;
+            question.ChangeTracker.State = ObjectState.Unchanged;
 
             var received = RoundTrip(call);
 
             Assert.Same(received.CallSteps[0].Question, received.CallSteps[1].Question);
             Assert.Equal(2, received.CallSteps[0].Question.CallSteps.Count);
             Assert.Same(received.CallSteps[0], received.MessagesQueues[0].CallStep);
-            Assert.Equal(ObjectState.Added, received.ChangeTracker.State);
+            Assert.Equal(ObjectState.Unchanged, received.ChangeTracker.State);
+            Assert.Equal(ObjectState.Unchanged, received.Department.ChangeTracker.State);
+            Assert.Equal(ObjectState.Unchanged, received.CallSteps[0].Question.ChangeTracker.State);
+            Assert.Equal(ObjectState.Added, received.CallSteps[0].ChangeTracker.State);
             Assert.True(received.MessagesQueues[0].ChangeTracker.ChangeTrackingEnabled);
         }
     }
