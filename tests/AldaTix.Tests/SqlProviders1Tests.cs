@@ -33,10 +33,12 @@ namespace AldaTix.Tests
     public class SqlProviders1Tests : IClassFixture<SqlServerStandInFixture>
     {
         private readonly SqlProviders1 provider;
+        private readonly SqlProviders1 onePooledConnection;
 
         public SqlProviders1Tests(SqlServerStandInFixture fixture)
         {
             this.provider = new SqlProviders1 { RawConnectionString = fixture.ConnectionString };
+            this.onePooledConnection = new SqlProviders1 { RawConnectionString = fixture.ConnectionString + ";Max Pool Size=1;Connect Timeout=5" };
         }
 
         private static ListDictionary Items(int minId, string nameLike)
@@ -71,14 +73,21 @@ namespace AldaTix.Tests
         }
 
         [Fact]
-        public void MissingProcedureGivesAnEmptyTableAndALogRow()
+        public void MissingProcedureGivesEmptyResultsAndLogRowsAndFreesTheConnection()
         {
-            DataTable table = this.provider.LoadFromSqlDataTable("sp_missing", Items(1, "%"));
+            // With one pooled connection, logging and the next call wait for a connection that
+            // a failed call did not close.
+            DataTable table = this.onePooledConnection.LoadFromSqlDataTable("sp_missing", Items(1, "%"));
+            object scalar = this.onePooledConnection.LoadFromSqlScalar("sp_missing", Items(1, "%"));
 
             Assert.Empty(table.Columns);
             Assert.Empty(table.Rows);
-            DataRow log = Assert.Single(this.provider.LoadFromSqlDataTable("sp_get_logs", null).Rows.Cast<DataRow>());
-            Assert.Equal("SqlProviders1;LoadFromSqlDataSet;sp=sp_missing;ex.Message=Could not find stored procedure 'sp_missing'.", log["mess_desc"]);
+            Assert.Equal(0, scalar);
+            Assert.Equal(new[]
+            {
+                "SqlProviders1;LoadFromSqlDataSet;sp=sp_missing;ex.Message=Could not find stored procedure 'sp_missing'.",
+                "SqlProviders1;LoadFromSqlScalar;sp=sp_missing;ex.Message=Could not find stored procedure 'sp_missing'."
+            }, this.onePooledConnection.LoadFromSqlDataTable("sp_get_logs", null).Rows.Cast<DataRow>().Select(r => (string)r["mess_desc"]));
         }
     }
 }

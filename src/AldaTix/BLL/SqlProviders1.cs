@@ -71,9 +71,15 @@ namespace AldaTix.BLL
                 // Timeout of 600 seconds, that is 10 minutes, for long-running procedures.
                 sqlCommand.CommandTimeout = 600;
                 sqlCommand.Connection.Open();
-                sqlDataAdapter.Fill(dataSet);
-                // Close is skipped on failure, so the connection is not closed on the error path.
-                sqlCommand.Connection.Close();
+                try
+                {
+                    sqlDataAdapter.Fill(dataSet);
+                }
+                finally
+                {
+                    // Closed on the error path too, so the connection goes back to the pool.
+                    sqlCommand.Connection.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -135,11 +141,21 @@ namespace AldaTix.BLL
                 sqlCommand.Connection = new SqlConnection();
                 sqlCommand.Connection.ConnectionString = this.RawConnectionString;
                 sqlCommand.Connection.Open();
-                result = sqlCommand.ExecuteScalar();
-                sqlCommand.Connection.Close();
+                try
+                {
+                    result = sqlCommand.ExecuteScalar();
+                }
+                finally
+                {
+                    sqlCommand.Connection.Close();
+                }
             }
-            catch
+            catch (Exception ex)
             {
+                // Failures are logged as in LoadFromSqlDataSet, and the caller still gets boxed 0.
+                ListDictionary parameters = new ListDictionary();
+                parameters.Add("@mess_desc", "SqlProviders1;LoadFromSqlScalar;sp=" + sp + ";ex.Message=" + ex.Message);
+                this.LoadFromSql("sp_set_logs", parameters);
             }
             return result;
         }
