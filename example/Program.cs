@@ -46,8 +46,8 @@ namespace AldaTix.Example
                 received.City == null ? "detached" : "still set", received.Departments.Count,
                 received.ChangeTracker.ObjectsRemovedFromCollectionProperties["Departments"].Cast<Department>().Count(d => d.Customer == null));
 
-            Console.WriteLine("IO: Num(\"42\")={0}, Bool(\"True\")={1}, DateT(\"31/12/2025\")={2:yyyy-MM-dd}, Html={3}, Js={4}, Valid.Num(\"12a\")={5}",
-                IO.Input.Num("42"), IO.Input.Bool("True"), IO.Input.DateT("31/12/2025"),
+            Console.WriteLine("IO: Num(\"42\")={0}, Bool(\"True\")={1}, DateT(\"12/31/2025\")={2:yyyy-MM-dd}, Html={3}, Js={4}, Valid.Num(\"12a\")={5}",
+                IO.Input.Num("42"), IO.Input.Bool("True"), IO.Input.DateT("12/31/2025"),
                 IO.Output.Html("<b>\"Alda\"</b>"), IO.Output.Js("it's \"quoted\""), IO.Valid.Num("12a"));
 
             var sql = new SqlProviders1();

@@ -23,9 +23,10 @@ namespace AldaTix.Tests
         }
 
         [Fact]
-        public void DateTReadsDayFirstAndFallsBack()
+        public void DateTReadsMonthFirstAndFallsBack()
         {
-            Assert.Equal(new DateTime(2020, 12, 31), IO.Input.DateT("31/12/2020"));
+            Assert.Equal(new DateTime(2020, 4, 3), IO.Input.DateT("04/03/2020"));
+            Assert.Equal(new DateTime(2020, 12, 31), IO.Input.DateT("12/31/2020"));
             Assert.Equal(DateTime.MinValue, IO.Input.DateT("not a date"));
             Assert.True((DateTime.Now - IO.Input.DateT(null)).Duration() < TimeSpan.FromMinutes(1));
         }
@@ -53,7 +54,7 @@ namespace AldaTix.Tests
         {
             Assert.Equal("&lt;b&gt;&quot;x&#39;<br/>", IO.Output.Html("<b>\"x'\n"));
             Assert.Equal("<b>&quot;x&#39;", IO.Output.Html("<b>\"x'", true));
-            Assert.Equal("a\\\\b\\n\\t\\\"\\'&gt;\n", IO.Output.Js("a\\b\r\n\t\"'>\n"));
+            Assert.Equal("a\\\\b\\n\\t\\\"\\'\\u003E\\n\\r", IO.Output.Js("a\\b\r\n\t\"'>\n\r"));
             Assert.Equal(7, IO.Output.Num("7"));
             Assert.Equal(0, IO.Output.Num("seven"));
             Assert.Equal(1.5f, IO.Output.Num("1.49", 1));

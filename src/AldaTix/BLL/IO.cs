@@ -75,15 +75,19 @@ namespace AldaTix.BLL
                     return DateTime.Now;
                 string s = o.ToString();
                 DateTime result = new DateTime();
-                // This changes the culture of the whole calling thread, not just this parse, and
-                // the change stays after return.
+                // The calling thread's cultures are changed for this parse only and put back
+                // before return.
+                CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("he-IL", true);
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("he-IL");
                 CultureInfo provider = new CultureInfo("he-IL", true);
-                // Only the long date pattern is changed, so short dates still follow the Hebrew
-                // culture's day-first order.
-                provider.DateTimeFormat.LongDatePattern = "MM/dd/yyyy";
+                // The short date pattern sets the order of numeric dates, so they are read
+                // month first.
+                provider.DateTimeFormat.ShortDatePattern = "MM/dd/yyyy";
                 DateTime.TryParse(s, (IFormatProvider)provider, DateTimeStyles.None, out result);
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
                 return result;
             }
 
@@ -145,8 +149,8 @@ namespace AldaTix.BLL
             public static string Js(string s)
             {
                 // Backslash is doubled first so the escapes added later are not doubled again; a
-                // lone \n without \r is not changed.
-                return s.Replace("\\", "\\\\").Replace("\r\n", "\\n").Replace("\t", "\\t").Replace("\"", "\\\"").Replace("'", "\\'").Replace(">", "&gt;");
+                // lone \n or \r is escaped too.
+                return s.Replace("\\", "\\\\").Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t").Replace("\"", "\\\"").Replace("'", "\\'").Replace(">", "\\u003E");
             }
             public static int Num(object o)
             {
@@ -178,8 +182,7 @@ namespace AldaTix.BLL
                     return 0.0f;
                 string s = o.ToString();
                 double result;
-                // Parsing uses the thread culture, so after DateT has run a comma may be the
-                // decimal separator.
+                // Parsing uses the thread culture.
                 if (double.TryParse(s, out result))
                     result = Math.Round(result, afterDot);
                 else
