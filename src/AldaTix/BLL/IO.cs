@@ -85,7 +85,7 @@ namespace AldaTix.BLL
                 // The short date pattern sets the order of numeric dates, so they are read
                 // month first.
                 provider.DateTimeFormat.ShortDatePattern = "MM/dd/yyyy";
-                DateTime.TryParse(s, (IFormatProvider)provider, DateTimeStyles.None, out result);
+                DateTime.TryParse(s, provider, DateTimeStyles.None, out result);
                 Thread.CurrentThread.CurrentCulture = culture;
                 Thread.CurrentThread.CurrentUICulture = uiCulture;
                 return result;
@@ -113,7 +113,7 @@ namespace AldaTix.BLL
                         dataColumn.Unique = Convert.ToBoolean(schemaTable.Rows[index]["IsUnique"]);
                         dataColumn.AllowDBNull = Convert.ToBoolean(schemaTable.Rows[index]["AllowDBNull"]);
                         dataColumn.ReadOnly = Convert.ToBoolean(schemaTable.Rows[index]["IsReadOnly"]);
-                        arrayList.Add((object)dataColumn.ColumnName);
+                        arrayList.Add(dataColumn.ColumnName);
                         dataTable.Columns.Add(dataColumn);
                     }
                 }

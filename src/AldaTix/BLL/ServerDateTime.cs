@@ -58,8 +58,7 @@ namespace AldaTix.BLL
             GetSystemTime(ref st);
             // GetSystemTime returns UTC, yet the DateTime is built with Kind Unspecified, so
             // callers must treat it as UTC themselves.
-            DateTime dt = new DateTime(st.wYear, st.wMonth, st.wDay, st.wHour, st.wMinute, st.wSecond, st.wMilliseconds);
-            return dt;
+            return new DateTime(st.wYear, st.wMonth, st.wDay, st.wHour, st.wMinute, st.wSecond, st.wMilliseconds);
         }
 
     }

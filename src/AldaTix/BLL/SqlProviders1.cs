@@ -97,7 +97,7 @@ namespace AldaTix.BLL
                 }
                 catch (Exception ex2)
                 {
-                    string message = "SqlProviders:LoadFromSqlDataSet();Error cach=" + ex2.Message.ToString() + ";sp=" + sp + ";";
+                    string message = "SqlProviders:LoadFromSqlDataSet();Error cach=" + ex2.Message + ";sp=" + sp + ";";
                     // Writing to the event log needs the source to exist already, or this write
                     // itself throws.
                     System.Diagnostics.EventLog.WriteEntry(this.BrimeNexSource, message, System.Diagnostics.EventLogEntryType.Error, 1);
@@ -116,7 +116,7 @@ namespace AldaTix.BLL
         {
             // Gives boxed 0 on any failure, but ExecuteScalar can still return null or DBNull when
             // the call succeeds.
-            object result = Convert.ToInt32(0);
+            object result = 0;
             try
             {
                 SqlCommand sqlCommand = new SqlCommand();
