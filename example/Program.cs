@@ -10,7 +10,7 @@ using AldaTix.BLL;
 namespace AldaTix.Example
 {
     /// <summary>
-    /// Shows each job of the library once: a tracked customer graph, sending it across a service
+    /// Shows each part of the library once: a tracked customer graph, sending it across a service
     /// boundary, IO parsing and escaping, stored procedures through SqlProviders1 on the SQL
     /// Server stand-in, and the server time.
     /// </summary>
