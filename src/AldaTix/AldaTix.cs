@@ -700,17 +700,17 @@ namespace AldaTix
     }
     //------------------End of Class Company-------------------
 
+    /// <summary>
+    /// Contact belongs to one Department and owns availability and message queue collections.
+    /// The KnownType attributes let the serializer accept those related types inside a Contact
+    /// graph.
+    /// </summary>
     [KnownType(typeof(ContactMessagesQueue))]
     [DataContract(IsReference = true)]
     [KnownType(typeof(ContactAvailability))]
     [KnownType(typeof(Department))]
     public class Contact: IObjectWithChangeTracker, INotifyPropertyChanged
     {
-        /// <summary>
-        /// Contact belongs to one Department and owns availability and message queue collections.
-        /// The KnownType attributes let the serializer accept those related types inside a Contact
-        /// graph.
-        /// </summary>
         private int _iD;
 
         [DataMember()]

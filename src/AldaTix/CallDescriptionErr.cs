@@ -166,8 +166,7 @@ namespace AldaTix
             }
             set
             {
-                // Unhook the old tracker first so it can no longer clear this object's links when
-                // it turns Deleted.
+                // Unhook the old tracker first so its state changes no longer reach this object.
                 if ((this._changeTracker != null))
                 {
                     this._changeTracker.ObjectStateChanging -= HandleObjectStateChanging;

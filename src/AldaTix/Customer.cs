@@ -1399,7 +1399,7 @@ namespace AldaTix
 
         /// <summary>
         /// True only between the serializer's OnDeserializing and OnDeserialized calls. Every fixup
-        /// and key setter checks it.
+        /// and foreign-key setter checks it.
         /// </summary>
         protected bool IsDeserializing { get; private set; }
 
