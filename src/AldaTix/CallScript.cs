@@ -307,8 +307,8 @@ namespace AldaTix
             {
                 return;
             }
-            // The Contains checks keep the script from being removed when it is absent or listed
-            // twice on a sheet.
+            // The Contains checks skip removing the script from a sheet that does not list it,
+            // and stop it being added to a sheet twice.
             if ((previousValue != null)
                         && previousValue.CallScripts.Contains(this))
             {
